@@ -45,7 +45,7 @@ namespace ImprovedXnaGame
 
                 foreach (KeyValuePair<Resource, float> r in Resources)
                 {
-                    if (r.Key == Resource.Bread || r.Key == Resource.Cider || r.Key == Resource.Phytoplankton)
+                    if (r.Key == Resource.Bread || r.Key == Resource.Berries || r.Key == Resource.Phytoplankton)
                         if (r.Value > 0)
                             v++;
                 }
@@ -124,7 +124,7 @@ namespace ImprovedXnaGame
             switch (Template.ID)
             {
                 case BuildingID.EarthPonyHouse:
-                    // Example: bread and cider plus clothing with low heat gives 3; bread plus
+                    // Example: bread and berries plus clothing with low heat gives 3; bread plus
                     // juice without heat or fun gives 2.
                     if(FoodVariety>=2 && LuxuryVariety>=1 && (HasAtLeastLowHeat || HasAccessToFun))
                         return 3;

@@ -527,9 +527,9 @@ namespace ImprovedXnaGame
                     SpriteFont sf;
 
                     sf = Library.FontTahomaSmall;
-                    // Counts only Water, Bread and Phytoplankton as food. Berries are not part of
-                    // this sum. The value is truncated to an int for display.
-                    Primitives.DrawSingleLineText("Food (" + SelectedBuilding.FoodVariety + " types): " + (int)SelectedBuilding.Resources.Sum(kvp => (kvp.Key == Resource.Water || kvp.Key == Resource.Bread || kvp.Key == Resource.Phytoplankton) ? kvp.Value : 0), new Vector2(rectBuildingInformation.X + 250, rectBuildingInformation.Y + 10), Color.White, sf);
+                    // Counts Berries, Bread and Phytoplankton as food; Water has its own line
+                    // below. The value is truncated to an int for display.
+                    Primitives.DrawSingleLineText("Food (" + SelectedBuilding.FoodVariety + " types): " + (int)SelectedBuilding.Resources.Sum(kvp => (kvp.Key == Resource.Berries || kvp.Key == Resource.Bread || kvp.Key == Resource.Phytoplankton) ? kvp.Value : 0), new Vector2(rectBuildingInformation.X + 250, rectBuildingInformation.Y + 10), Color.White, sf);
                     sf = Library.FontTahomaSmall;
                     Primitives.DrawSingleLineText("Luxury (" + SelectedBuilding.LuxuryVariety + " types): " + (int)SelectedBuilding.Resources.Sum(kvp => (kvp.Key == Resource.Furniture || kvp.Key == Resource.Clothing || kvp.Key == Resource.Juice) ? kvp.Value : 0), new Vector2(rectBuildingInformation.X + 250, rectBuildingInformation.Y + 25), Color.White, sf);
                     sf = Library.FontTahomaSmall;
