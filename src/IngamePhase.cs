@@ -1274,19 +1274,18 @@ namespace ImprovedXnaGame
                 Session.VictoryCanBeClaimed = true;
             }
             // A Wonderwell tower counts only once it is finished and fully staffed. On this level,
-            // population must also stay under 80.
-            if (Session.Level.ID == LevelID.Wonderwell && Session.Buildings.Count(b => b.Template.ID == BuildingID.WonderwellTower && !b.ConstructionInProgress && b.Workers == b.Template.MaxWorkers) >= 1 && Session.Buildings.Count(b => b.Template.ID == BuildingID.UnicornHouse && b.Level >= 2) >= 1 && Session.CurrentPopulation < 80)
+            // population must also reach at least 80.
+            if (Session.Level.ID == LevelID.Wonderwell && Session.Buildings.Count(b => b.Template.ID == BuildingID.WonderwellTower && !b.ConstructionInProgress && b.Workers == b.Template.MaxWorkers) >= 1 && Session.Buildings.Count(b => b.Template.ID == BuildingID.UnicornHouse && b.Level >= 2) >= 1 && Session.CurrentPopulation >= 80)
             {
                 Session.VictoryCanBeClaimed = true;
             }
-            // Heat: population must stay under 150 while reaching 3+3 level-3 houses.
-            if (Session.Level.ID == LevelID.Heat && Session.Buildings.Count(b => b.Template.ID == BuildingID.UnicornHouse && b.Level >= 3) >= 3 && Session.Buildings.Count(b => b.Template.ID == BuildingID.EarthPonyHouse && b.Level >= 3) >= 3 && Session.CurrentPopulation < 150)
+            // Heat: a population of at least 150 and 3+3 level-3 houses.
+            if (Session.Level.ID == LevelID.Heat && Session.Buildings.Count(b => b.Template.ID == BuildingID.UnicornHouse && b.Level >= 3) >= 3 && Session.Buildings.Count(b => b.Template.ID == BuildingID.EarthPonyHouse && b.Level >= 3) >= 3 && Session.CurrentPopulation >= 150)
             {
                 Session.VictoryCanBeClaimed = true;
             }
-            // Pegasi: fewer than 6 pegasus houses may be at level 2 or higher, which is an upper
-            // limit, not a goal.
-            if (Session.Level.ID == LevelID.Pegasi && Session.CurrentPopulation >= 100 && Session.Buildings.Count(b => b.Template.ID == BuildingID.WonderwellTower && !b.ConstructionInProgress && b.Workers == b.Template.MaxWorkers) >= 1 && Session.Buildings.Count(b => b.Template.ID == BuildingID.PegasusHouse && b.Level >= 2) < 6)
+            // Pegasi: at least 6 pegasus houses must be at level 2 or higher.
+            if (Session.Level.ID == LevelID.Pegasi && Session.CurrentPopulation >= 100 && Session.Buildings.Count(b => b.Template.ID == BuildingID.WonderwellTower && !b.ConstructionInProgress && b.Workers == b.Template.MaxWorkers) >= 1 && Session.Buildings.Count(b => b.Template.ID == BuildingID.PegasusHouse && b.Level >= 2) >= 6)
             {
                 Session.VictoryCanBeClaimed = true;
             }
