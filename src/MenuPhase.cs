@@ -1,3 +1,4 @@
+using System;
 using Auxiliary;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -16,7 +17,7 @@ namespace ImprovedXnaGame
 
         public override void Initialize(Game game)
         {
-            chosenLevel = Everwinter.Main.Levels[System.Math.Min(Everwinter.Main.MaximumLevelReached, (int)LevelID.FreeMode)];
+            chosenLevel = Everwinter.Main.Levels[Math.Min(Everwinter.Main.MaximumLevelReached, (int)LevelID.FreeMode)];
             bStart = new Button("Start", new Rectangle(250, 396, 180, 30));
             bStart.Click += bStart_Click;
             bExit = new Button("Exit", new Rectangle(450, 396, 170, 30));
@@ -31,7 +32,7 @@ namespace ImprovedXnaGame
         /// </summary>
         private bool IsUnlocked(Level level)
         {
-            return System.Math.Min(level.NumericalID, (int)LevelID.FreeMode) <= Everwinter.Main.MaximumLevelReached;
+            return Math.Min(level.NumericalID, (int)LevelID.FreeMode) <= Everwinter.Main.MaximumLevelReached;
         }
 
         private Rectangle LevelRectangle(int index)

@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework;
 namespace ImprovedXnaGame
 {
     /// <summary>
-    /// Text floating above a tile; DeltaY is its offset in pixels above the tile.
+    /// Text floating above a tile; DeltaY shifts it vertically in pixels (negative is up).
     /// </summary>
     public class Overhead
     {

@@ -32,7 +32,7 @@ namespace ImprovedXnaGame
         private static readonly string[] MonthNames = { "January", "February", "March", "April", "May", "June", "July", "August", "September", "October", "November", "December" };
 
         public Level Level;
-        public IngamePhase IngamePhase;
+        private IngamePhase ingamePhase;
         public Tile[,] Map;
         public List<Building> Buildings = new List<Building>();
         public int Bits;
@@ -56,7 +56,7 @@ namespace ImprovedXnaGame
         public Session(Level level, IngamePhase ingamePhase)
         {
             Level = level;
-            IngamePhase = ingamePhase;
+            this.ingamePhase = ingamePhase;
             Bits = level.StartingBits;
             TutorialEnabled = level.Tutorials.Count > 0 && level.ID != LevelID.Finale;
             Map = new Tile[level.Width, level.Height];
@@ -120,7 +120,7 @@ namespace ImprovedXnaGame
             Buildings.Add(building);
             if (id == BuildingID.UnicornHouse && Buildings.Count(b => b.Template.ID == BuildingID.UnicornHouse) == 3)
                 ThirdUnicornHouseBuiltWhen = CurrentDay;
-            IngamePhase.Overhead("-" + template.Cost + " bits", Color.Yellow, tile);
+            ingamePhase.Overhead("-" + template.Cost + " bits", Color.Yellow, tile);
         }
 
         /// <summary>
@@ -130,8 +130,8 @@ namespace ImprovedXnaGame
         {
             Buildings.Remove(building);
             building.Where.OccupantBuilding = null;
-            if (IngamePhase.SelectedBuilding == building)
-                IngamePhase.SelectedBuilding = null;
+            if (ingamePhase.SelectedBuilding == building)
+                ingamePhase.SelectedBuilding = null;
             Demolitions++;
         }
 
@@ -201,7 +201,7 @@ namespace ImprovedXnaGame
                 }
             }
 
-            foreach (Building b in Buildings.Where(b => !b.IsResidence && !b.ConstructionInProgress && CurrentDay >= b.NextActionIn).ToList())
+            foreach (Building b in Buildings.Where(b => !b.IsResidence && !b.ConstructionInProgress && CurrentDay >= b.NextActionIn))
             {
                 b.LastActionIn = CurrentDay;
                 b.NextActionIn = CurrentDay + PRODUCTION_CYCLE_DAYS;
@@ -304,7 +304,7 @@ namespace ImprovedXnaGame
                 b.ConstructionInProgress = true;
                 b.ConstructionCompletionStage = 0;
                 b.Happiness = 0;
-                IngamePhase.Overhead(b.ConstructionTargetLevel > b.Level ? "Upgrading!" : "Downgrading!", b.ConstructionTargetLevel > b.Level ? Color.Lime : Color.Red, b.Where);
+                ingamePhase.Overhead(b.ConstructionTargetLevel > b.Level ? "Upgrading!" : "Downgrading!", b.ConstructionTargetLevel > b.Level ? Color.Lime : Color.Red, b.Where);
             }
         }
 
