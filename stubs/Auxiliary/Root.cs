@@ -107,7 +107,7 @@ namespace Auxiliary
         /// </summary>
         private static string SettingsFile
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), game.GetType().Name, "settings.txt"); }
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), game.GetType().Name, "settings.txt"); }
         }
 
         public static void SaveSettings()

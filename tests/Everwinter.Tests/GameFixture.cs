@@ -26,8 +26,9 @@ namespace Everwinter.Tests
 
     /// <summary>
     /// The one game of the test run, on a thread of its own as the graphics context requires.
-    /// Progress is saved under a temporary folder, seeded with level 1 reached, and the statistics
-    /// stand-in records what the game reports.
+    /// Progress is read from a temporary config folder, seeded with level 1 reached; the folder is
+    /// then removed, so the first save meets a new user's missing folder. The statistics stand-in
+    /// records what the game reports.
     /// </summary>
     public class GameFixture : IDisposable
     {
@@ -44,7 +45,7 @@ namespace Everwinter.Tests
             File.WriteAllText(SettingsFile, "MaximumLevelReached=1\n");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", SettingsFolder);
 
-            StatsLog = Path.Combine(SettingsFolder, "stats.log");
+            StatsLog = SettingsFolder + "-stats.log";
             File.WriteAllText(StatsLog, "");
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -62,6 +63,7 @@ namespace Everwinter.Tests
                 Game = new ImprovedXnaGame.Everwinter();
                 Game.RunOneFrame();
                 MaximumLevelReachedAtStart = Game.MaximumLevelReached;
+                Directory.Delete(SettingsFolder, true);
             });
         }
 
