@@ -137,8 +137,8 @@ namespace ImprovedXnaGame
                     // A new WebClient is created for each command. Requests go out one after
                     // another, so a batch of n commands makes n blocking round trips before the
                     // worker reports idle again.
-                    System.Net.WebClient client = new System.Net.WebClient();
-                    client.DownloadString(urlCommand);
+                    using (System.Net.WebClient client = new System.Net.WebClient())
+                        client.DownloadString(urlCommand);
                 }
             }
             catch { }

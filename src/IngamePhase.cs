@@ -220,18 +220,17 @@ namespace ImprovedXnaGame
             Tooltip = "";
             string tooltip = "";
             mouseOverTile = null;
-            // Converts the mouse from pixels into fractional tile coordinates. Casting to int
-            // truncates toward zero, so a point slightly left of or above the map (for example
-            // -0.5) becomes tile 0. TileExists is then asked about 0, which still passes.
-            Vector2 mouseOver = RealToRules(new Microsoft.Xna.Framework.Vector2(Root.Mouse_NewState.X, Root.Mouse_NewState.Y));
+            // Converts the mouse from pixels into tile coordinates, rounded down, so a point
+            // slightly left of or above the map (for example -0.5) becomes tile -1 and no tile.
+            Vector2 mouseOver = Vector2.Floor(RealToRules(new Microsoft.Xna.Framework.Vector2(Root.Mouse_NewState.X, Root.Mouse_NewState.Y)));
             if (Session.TileExists((int)mouseOver.X, (int)mouseOver.Y)) //Find mouse over tile
             {
                 mouseOverTile = Session.Map[(int)mouseOver.X, (int)mouseOver.Y];
                 // A tile counts as hovered only when the mouse is not over the right bar (x <
-                // 600), not over the open flyout (x < 560), not over the bottom bar (y < 460), and
+                // 600), not over the open flyout (x < 400), not over the bottom bar (y < 460), and
                 // not over the 60-pixel info panel that appears while a building is selected (y <
                 // 400).
-                if (Root.Mouse_NewState.X < 600 && (submenuChosen == null || Root.Mouse_NewState.X < 560) && Root.Mouse_NewState.Y < 460 && (SelectedBuilding == null || Root.Mouse_NewState.Y < 400)) //However, ignore if over right menu or bottom menu.
+                if (Root.Mouse_NewState.X < 600 && (submenuChosen == null || Root.Mouse_NewState.X < 400) && Root.Mouse_NewState.Y < 460 && (SelectedBuilding == null || Root.Mouse_NewState.Y < 400)) //However, ignore if over right menu or bottom menu.
                 {
                     //Nothing
                 }
@@ -838,9 +837,8 @@ namespace ImprovedXnaGame
                                 // Despite its name, this is the weekly need for each single food
                                 // type. Total consumption is split across the FoodVariety types
                                 // the house eats. Each food source below is compared against this
-                                // share. A FoodVariety of 0 makes the float division infinite or
-                                // NaN.
-                                phytoplanktonFoodConsumption += b.Residents * b.GetConsumeRate() * 7 / b.FoodVariety;
+                                // share. A house with no food yet counts its whole need.
+                                phytoplanktonFoodConsumption += b.Residents * b.GetConsumeRate() * 7 / Math.Max(1, b.FoodVariety);
                             }
                             if (b.Template.ID == BuildingID.ForagingCamp) berriesFoodProduction += b.Workers * 7 * 30 / b.Template.MaxWorkers;
                             if (b.Template.ID == BuildingID.PhytoplanktonFarm) phytoplanktonFoodProduction += b.Workers * 7 * 30 / b.Template.MaxWorkers;
