@@ -250,7 +250,6 @@ namespace ImprovedXnaGame
                 {
                     Rectangle rectRules = new Rectangle(x, y, 1, 1);
                     Rectangle rectReal = RulesToReal(rectRules);
-                    Rectangle rectHeatIndicator = new Rectangle(rectReal.X, rectReal.Y - 4, rectReal.Width, 4);
                     Tile thisTile = Session.Map[x, y];
                     Primitives.DrawImage(Texture2DByTextureName(thisTile.TextureName), rectReal);
                 }
@@ -546,8 +545,6 @@ namespace ImprovedXnaGame
                     else
                     {
                         string strMessage = "";
-                        bool drawBarProblemsous = false;
-                        bool drawBarDownwardsProgress = false;
 
                         Color clrMessage = Color.White;
                         int targ = SelectedBuilding.ConstructionTargetLevel;
@@ -562,12 +559,10 @@ namespace ImprovedXnaGame
                         }
                         else if (targ > curr)
                         {
-                            drawBarDownwardsProgress = true;
                             strMessage = "Will upgrade soon: ";
                         }
                         else if (targ < curr)
                         {
-                            drawBarProblemsous = true;
                             clrMessage = Color.Orange;
                             // When the target is below the current level, the house is losing a
                             // level. The text shows what the current level still requires.
