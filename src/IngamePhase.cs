@@ -736,8 +736,8 @@ namespace ImprovedXnaGame
                         // division gives 0/0.
                         float averageLevel = (float)Session.Buildings.Sum(b => b.IsResidence ? b.Level : 0) / (float)Session.Buildings.Count(b => b.IsResidence);
                         // Expected average house level: 2.2 on Finale and Heat, 1.0 on
-                        // NotUnicornia, Landfall and ID 0, and 1.2 on every other level.
-                        float expectedLevel = new LevelID[] { LevelID.Finale, LevelID.Heat }.Contains(Session.Level.ID) ? 2.2f : (Session.Level.ID == LevelID.NotUnicornia || Session.Level.ID == 0 || Session.Level.ID == LevelID.Landfall) ? 1.0f : 1.2f;
+                        // NotUnicornia, Landfall and the Tutorial, and 1.2 on every other level.
+                        float expectedLevel = new LevelID[] { LevelID.Finale, LevelID.Heat }.Contains(Session.Level.ID) ? 2.2f : (Session.Level.ID == LevelID.NotUnicornia || Session.Level.ID == LevelID.Tutorial || Session.Level.ID == LevelID.Landfall) ? 1.0f : 1.2f;
                         // The time limit grows by 90 days per level number. Example: NumericalID 2
                         // gives a limit of day 210.
                         bool timeSpentBelowThreshold = Session.CurrentDay < 90 * Session.Level.NumericalID + 30;
@@ -1288,7 +1288,7 @@ namespace ImprovedXnaGame
             if (Session.Level.ID == LevelID.Finale && Session.Buildings.Count(b => b.Template.ID == BuildingID.WonderwellTower && !b.ConstructionInProgress && b.Workers == b.Template.MaxWorkers) >= 4 && Session.Buildings.Count(b => b.Template.ID == BuildingID.EarthPonyHouse && b.Level >= 3) >= 6 && Session.Buildings.Count(b => b.Template.ID == BuildingID.UnicornHouse && b.Level >= 3) >= 6 && Session.Buildings.Count(b => b.Template.ID == BuildingID.PegasusHouse && b.Level >= 3) >= 6 && Session.CurrentPopulation >= 400 && !Session.TutorialEnabled)
             {
                 Session.TutorialEnabled = true;
-                Session.TutorialIndex = 00; //Begin a special tutorial if reached a nearly-win condition in the finale world
+                Session.TutorialIndex = 0; //Begin a special tutorial if reached a nearly-win condition in the finale world
             }
 
             // Restores real time so the base phase and the buttons update at wall-clock speed.

@@ -73,7 +73,7 @@ namespace ImprovedXnaGame
             // Average residence level needed for the top quality grade: 2.2 on the Heat and Finale
             // levels, 1.0 on the easy early ones and 1.2 elsewhere. An average of 1.5 passes 1.2
             // but not 2.2.
-            float qualityRequired = !(new LevelID[] { LevelID.Heat, LevelID.Finale }.Contains(Session.Level.ID)) ? ((Session.Level.ID == LevelID.NotUnicornia || Session.Level.ID == 0 ||
+            float qualityRequired = !(new LevelID[] { LevelID.Heat, LevelID.Finale }.Contains(Session.Level.ID)) ? ((Session.Level.ID == LevelID.NotUnicornia || Session.Level.ID == LevelID.Tutorial ||
                 Session.Level.ID == LevelID.Landfall) ? 1.0f : 1.2f) : 2.2f;
             if (fQuality >= qualityRequired)
                 text += "[EXCELLENT] All our households were of high quality and well evolved.\n";
