@@ -66,7 +66,7 @@ namespace ImprovedXnaGame
         public static Texture2D BuildingJuicePool;
         public static Texture2D BuildingMagicBoiler;
         public static Texture2D BuildingCloudEliminator;
-        public static Texture2D BuildingThreatre;
+        public static Texture2D BuildingTheatre;
         public static Texture2D BuildingSpa;
         public static Texture2D BuildingArena;
         public static Texture2D BuildingWonderwell;
@@ -402,7 +402,7 @@ namespace ImprovedXnaGame
             Everwinter.BuildingJuicePool = Content.Load<Texture2D>("Buildings\\juicepool");
             Everwinter.BuildingMagicBoiler = Content.Load<Texture2D>("Buildings\\boiler");
             Everwinter.BuildingCloudEliminator = Content.Load<Texture2D>("Buildings\\cloudeliminator");
-            Everwinter.BuildingThreatre = Content.Load<Texture2D>("Buildings\\theatre");
+            Everwinter.BuildingTheatre = Content.Load<Texture2D>("Buildings\\theatre");
             Everwinter.BuildingSpa = Content.Load<Texture2D>("Buildings\\spa");
             Everwinter.BuildingArena = Content.Load<Texture2D>("Buildings\\arena");
             Everwinter.BuildingWonderwell = Content.Load<Texture2D>("Buildings\\wondertower");

@@ -147,7 +147,7 @@ namespace ImprovedXnaGame
                 case BuildingID.MagicBoiler: return Everwinter.BuildingMagicBoiler;
                 case BuildingID.CloudEliminator: return Everwinter.BuildingCloudEliminator;
 
-                case BuildingID.Theatre: return Everwinter.BuildingThreatre;
+                case BuildingID.Theatre: return Everwinter.BuildingTheatre;
                 case BuildingID.Spa: return Everwinter.BuildingSpa;
                 case BuildingID.Arena: return Everwinter.BuildingArena;
                 
@@ -494,10 +494,9 @@ namespace ImprovedXnaGame
 
             //Bottom bar
             Primitives.DrawAndFillRectangle(BottomBar, Color.Blue, Color.Black, 1);            
-            // Despite the names, TopRight is the left-most slot (x 2) and TopLeft is the next one
-            // (x 104).
-            Rectangle rectTopRight = new Rectangle(2, BottomBar.Y + 1, 100, 14);
-            Rectangle rectTopLeft = new Rectangle(104, BottomBar.Y + 1, 100, 14);
+            // The left-most slot (x 2) holds the bits, the next one (x 104) the population.
+            Rectangle rectBits = new Rectangle(2, BottomBar.Y + 1, 100, 14);
+            Rectangle rectPopulation = new Rectangle(104, BottomBar.Y + 1, 100, 14);
             // The info panel takes the 60 pixels above the bottom bar (y 400-460). This is why
             // hover tests on the map stop at y 400 while a building is selected.
             Rectangle rectBuildingInformation = new Rectangle(0, BottomBar.Y - 60, BottomBar.Width, 60);
@@ -645,11 +644,11 @@ namespace ImprovedXnaGame
                 Primitives.FillRectangle(new Rectangle(0, BottomBar.Y - rectSizeOfText.Height - 10, 400, rectSizeOfText.Height + 10), Color.FromNonPremultiplied(0, 0, 255, 150));
                 Primitives.DrawMultiLineText(Tooltip, new Rectangle(5, BottomBar.Y - rectSizeOfText.Height - 5, rectSizeOfText.Width, rectSizeOfText.Height), Color.White, Library.FontTahomaSmall);
             }
-            Primitives.DrawSingleLineText("Bits: " + Session.Bits, new Vector2(rectTopRight.X + 2, rectTopRight.Y), Color.White, Library.FontTahomaSmall);
-            Primitives.DrawSingleLineText("Population: " + Session.CurrentPopulation, new Vector2(rectTopLeft.X + 2, rectTopLeft.Y), Color.White, Library.FontTahomaSmall);
+            Primitives.DrawSingleLineText("Bits: " + Session.Bits, new Vector2(rectBits.X + 2, rectBits.Y), Color.White, Library.FontTahomaSmall);
+            Primitives.DrawSingleLineText("Population: " + Session.CurrentPopulation, new Vector2(rectPopulation.X + 2, rectPopulation.Y), Color.White, Library.FontTahomaSmall);
             // The day of the month is the truncated current day modulo 30. Example: CurrentDay
             // 45.7 shows day 15.
-            Primitives.DrawSingleLineText("Month: " + Session.MonthToString(Session.CurrentMonth) + " (day " + (int)Session.CurrentDay % 30 + ")", new Vector2(rectTopLeft.X + 150, rectTopLeft.Y), Color.White, Library.FontTahomaSmall);
+            Primitives.DrawSingleLineText("Month: " + Session.MonthToString(Session.CurrentMonth) + " (day " + (int)Session.CurrentDay % 30 + ")", new Vector2(rectPopulation.X + 150, rectPopulation.Y), Color.White, Library.FontTahomaSmall);
             // An open flyout's category name takes priority over the icon label in the bottom
             // right slot.
             if (submenuChosen != null)
@@ -824,27 +823,27 @@ namespace ImprovedXnaGame
                         Primitives.DrawSingleLineText("Food consumption per week: " + (int)totalWeeklyFoodConsumption, new Vector2(rectInformation.X + 10, rectInformation.Y + 30), Color.White);
                         if (totalWeeklyFoodProduction >= totalWeeklyFoodConsumption) Primitives.DrawSingleLineText("We are producing an excess of food.", new Vector2(rectInformation.X + 10, rectInformation.Y + 50), Color.LimeGreen);
                         else { Primitives.DrawSingleLineText("Our food stores are being depleted.", new Vector2(rectInformation.X + 10, rectInformation.Y + 50), Color.Red); strInformation = "Am sorry to bother ya, Princess, but might ah suggest we build up our food production chains?"; clrInformation = Color.Red; }
-                        float phytoplanktonFoodProduction = 0, berriesFoodProduction = 0, breadFoodProduction = 0, phytoplanktonFoodConsumption = 0;
+                        float phytoplanktonFoodProduction = 0, berriesFoodProduction = 0, breadFoodProduction = 0, foodConsumptionPerType = 0;
                         foreach (Building b in Session.Buildings)
                         {
                             if (b.IsResidence)
                             {
-                                // Despite its name, this is the weekly need for each single food
-                                // type. Total consumption is split across the FoodVariety types
-                                // the house eats. Each food source below is compared against this
-                                // share. A house with no food yet counts its whole need.
-                                phytoplanktonFoodConsumption += b.Residents * b.GetConsumeRate() * 7 / Math.Max(1, b.FoodVariety);
+                                // The weekly need for each single food type: total consumption
+                                // is split across the FoodVariety types the house eats. Each food
+                                // source below is compared against this share. A house with no
+                                // food yet counts its whole need.
+                                foodConsumptionPerType += b.Residents * b.GetConsumeRate() * 7 / Math.Max(1, b.FoodVariety);
                             }
                             if (b.Template.ID == BuildingID.ForagingCamp) berriesFoodProduction += b.Workers * 7 * 30 / b.Template.MaxWorkers;
                             if (b.Template.ID == BuildingID.PhytoplanktonFarm) phytoplanktonFoodProduction += b.Workers * 7 * 30 / b.Template.MaxWorkers;
                             if (b.Template.ID == BuildingID.Fields) breadFoodProduction += b.Workers * 7 * 30 / b.Template.MaxWorkers;
                         }
-                        Primitives.DrawSingleLineText(berriesFoodProduction == 0 ? "We are not producing any berries." : berriesFoodProduction >= phytoplanktonFoodConsumption ? "Our production of berries is greater than their consumption." : "We are running out of berries!", new Vector2(rectInformation.X + 10, rectInformation.Y + 70), (berriesFoodProduction != 0 && berriesFoodProduction < phytoplanktonFoodConsumption) ? Color.Red : Color.White);
-                        Primitives.DrawSingleLineText(phytoplanktonFoodProduction == 0 ? "We are not fishing for any phytoplankton." : phytoplanktonFoodProduction >= phytoplanktonFoodConsumption ? "Our supply of phytoplankton is greater than its consumption." : "We are running out of phytoplankton!", new Vector2(rectInformation.X + 10, rectInformation.Y + 90), (phytoplanktonFoodProduction != 0 && phytoplanktonFoodProduction < phytoplanktonFoodConsumption) ? Color.Red : Color.White);
-                        Primitives.DrawSingleLineText(breadFoodProduction == 0 ? "We are not harvesting any bread." : breadFoodProduction >= phytoplanktonFoodConsumption ? "We produce more bread than we need." : "We don't have enough bread!", new Vector2(rectInformation.X + 10, rectInformation.Y + 110), (breadFoodProduction != 0 && breadFoodProduction < phytoplanktonFoodConsumption) ? Color.Red : Color.White);
+                        Primitives.DrawSingleLineText(berriesFoodProduction == 0 ? "We are not producing any berries." : berriesFoodProduction >= foodConsumptionPerType ? "Our production of berries is greater than their consumption." : "We are running out of berries!", new Vector2(rectInformation.X + 10, rectInformation.Y + 70), (berriesFoodProduction != 0 && berriesFoodProduction < foodConsumptionPerType) ? Color.Red : Color.White);
+                        Primitives.DrawSingleLineText(phytoplanktonFoodProduction == 0 ? "We are not fishing for any phytoplankton." : phytoplanktonFoodProduction >= foodConsumptionPerType ? "Our supply of phytoplankton is greater than its consumption." : "We are running out of phytoplankton!", new Vector2(rectInformation.X + 10, rectInformation.Y + 90), (phytoplanktonFoodProduction != 0 && phytoplanktonFoodProduction < foodConsumptionPerType) ? Color.Red : Color.White);
+                        Primitives.DrawSingleLineText(breadFoodProduction == 0 ? "We are not harvesting any bread." : breadFoodProduction >= foodConsumptionPerType ? "We produce more bread than we need." : "We don't have enough bread!", new Vector2(rectInformation.X + 10, rectInformation.Y + 110), (breadFoodProduction != 0 && breadFoodProduction < foodConsumptionPerType) ? Color.Red : Color.White);
                         // Praise requires all three food sources to be strictly above the per-type
                         // share, so missing any one food type blocks it.
-                        if (phytoplanktonFoodProduction > phytoplanktonFoodConsumption && berriesFoodProduction > phytoplanktonFoodConsumption && breadFoodProduction > phytoplanktonFoodConsumption)
+                        if (phytoplanktonFoodProduction > foodConsumptionPerType && berriesFoodProduction > foodConsumptionPerType && breadFoodProduction > foodConsumptionPerType)
                         {
                             strInformation = "Don't worry about food, sugarcube... em, princess. We have all the food we'll ever need.";
                             clrInformation = Color.LimeGreen;
