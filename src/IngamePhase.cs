@@ -91,7 +91,7 @@ namespace ImprovedXnaGame
             NumericalID = id;
             SourceLevel = level;
             // The Session is created before the menus are loaded. Submenu receives the same level,
-            // and Submenu appears to filter its buildings by what that level offers.
+            // and Submenu filters its buildings by what that level offers.
             Session = new Session(level, this);
             LoadBuildingTemplatesAndMenus(level);
         }
@@ -222,7 +222,7 @@ namespace ImprovedXnaGame
             mouseOverTile = null;
             // Converts the mouse from pixels into tile coordinates, rounded down, so a point
             // slightly left of or above the map (for example -0.5) becomes tile -1 and no tile.
-            Vector2 mouseOver = Vector2.Floor(RealToRules(new Microsoft.Xna.Framework.Vector2(Root.Mouse_NewState.X, Root.Mouse_NewState.Y)));
+            Vector2 mouseOver = Vector2.Floor(RealToRules(new Vector2(Root.Mouse_NewState.X, Root.Mouse_NewState.Y)));
             if (Session.TileExists((int)mouseOver.X, (int)mouseOver.Y)) //Find mouse over tile
             {
                 mouseOverTile = Session.Map[(int)mouseOver.X, (int)mouseOver.Y];
@@ -733,7 +733,7 @@ namespace ImprovedXnaGame
                     case AdvisorID.Diplomacy:
                         // Average level over residences only. With no residences, the float
                         // division gives 0/0.
-                        float averageLevel = (float)Session.Buildings.Sum(b => b.IsResidence ? b.Level : 0) / (float)Session.Buildings.Count(b => b.IsResidence);
+                        float averageLevel = (float)Session.Buildings.Sum(b => b.IsResidence ? b.Level : 0) / Session.Buildings.Count(b => b.IsResidence);
                         // Expected average house level: 2.2 on Finale and Heat, 1.0 on
                         // NotUnicornia, Landfall and the Tutorial, and 1.2 on every other level.
                         float expectedLevel = new LevelID[] { LevelID.Finale, LevelID.Heat }.Contains(Session.Level.ID) ? 2.2f : (Session.Level.ID == LevelID.NotUnicornia || Session.Level.ID == LevelID.Tutorial || Session.Level.ID == LevelID.Landfall) ? 1.0f : 1.2f;

@@ -69,7 +69,7 @@ namespace ImprovedXnaGame
                 text += "[UNGOOD] I am sorry to say it took so long to get this town up and running. I did what I could.\n";
 
             // quality
-            float fQuality = (float)(Session.Buildings.Sum(b => b.IsResidence ? b.Level:0)) / (float)Session.Buildings.Count(b => b.IsResidence);
+            float fQuality = (float)Session.Buildings.Sum(b => b.IsResidence ? b.Level:0) / Session.Buildings.Count(b => b.IsResidence);
             // Average residence level needed for the top quality grade: 2.2 on the Heat and Finale
             // levels, 1.0 on the easy early ones and 1.2 elsewhere. An average of 1.5 passes 1.2
             // but not 2.2.
